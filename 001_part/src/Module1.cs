@@ -1,0 +1,792 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Threading;
+using System.Security;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
+using System.Diagnostics;
+using System.Diagnostics.CodeAnalysis;
+using Microsoft.VisualC;
+using Microsoft;
+using Microsoft.Win32;
+
+internal partial class Module1
+{
+	[FixedAddressValueType]
+	internal static b.Progress.State vtablesState;
+
+	[FixedAddressValueType]
+	internal static bool defaultDomainFlag;
+
+	[FixedAddressValueType]
+	internal static b.Progress.State nativeState;
+
+	[FixedAddressValueType]
+	internal static b.Progress.State perProcessState;
+
+	[FixedAddressValueType]
+	internal static int uninitialized;
+
+	[FixedAddressValueType]
+	internal static int initialized;
+
+	[FixedAddressValueType]
+	internal static b.Progress.State perAppDomainState;
+
+	[FixedAddressValueType]
+	internal static ulong __exit_list_size_app_domain;
+
+	[FixedAddressValueType]
+	internal unsafe static delegate*<void>* __onexitbegin_app_domain;
+
+	[FixedAddressValueType]
+	internal unsafe static delegate*<void>* __onexitend_app_domain;
+
+	[FixedAddressValueType]
+	internal static int lockRefCount;
+
+	[FixedAddressValueType]
+	internal unsafe static void* lockHandle;
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	public unsafe static extern void* _getFiberPtrId();
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public extern static void _amsg_exit(int p0);
+
+	[SuppressUnmanagedCodeSecurity]
+	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	public extern static void __security_init_cookie();
+
+	#pragma warning disable 1591
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public extern static void Sleep(uint p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void throwModuleLoadException(string p0, Exception p1);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void throwModuleLoadException(string p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void reportModuleFailure();
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void throwNestedModuleLoadException(Exception p0, Exception p1);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void registerModuleUninitializer(EventHandler p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public extern static void _cexit();
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public extern static void terminate();
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern std.j* stringConstruct(std.j* p0, std.j* p1);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern void stringDestruct(std.j* p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern sbyte* stringData(std.j* p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern void* @new(ulong p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern void delete(void* p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern void freeMemory(void* p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern std.exception* exceptionConstruct(std.exception* p0, std.exception* p1);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern void exceptionDestruct(std.exception* p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern void* _encode_pointer(void* p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern void* _decode_pointer(void* p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern void* _encoded_null();
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe extern static int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern std.j* stringConstruct(std.j* p0, sbyte* p1);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern std.ax* wstringConstruct(std.ax* p0, ushort* p1);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern void wstringDestruct(std.ax* p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern std.ax* wstringAssign(std.ax* p0, std.ax* p1);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern ushort* wstringData(std.ax* p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern std.ax* wstringConstruct(std.ax* p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern std.ax* wstringConstruct(std.ax* p0, std.ax* p1);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public extern static int _purecall();
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern sbyte* exceptionWhat(std.exception* p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern void badCastDestruct(std.bad_cast* p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern std.bad_cast* badCastConstruct(std.bad_cast* p0, std.bad_cast* p1);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern std.bad_cast* badCastConstruct(std.bad_cast* p0, sbyte* p1);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	[return: MarshalAs(UnmanagedType.U1)]
+	public unsafe static extern bool typeInfoEquals(type_info* p0, type_info* p1);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public extern static void _invalid_parameter_noinfo();
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern void __CxxUnregisterExceptionObject(void* p0, int p1);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public extern static int __CxxQueryExceptionSize();
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern int __CxxDetectRethrow(void* p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern int __CxxRegisterExceptionObject(void* p0, void* p1);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern std.exception* exceptionConstruct(std.exception* p0);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern std.exception* exceptionConstruct(std.exception* p0, sbyte** p1);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public unsafe static extern int memmove_s(void* p0, ulong p1, void* p2, ulong p3);
+
+	#pragma warning restore 1591
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool isSafeToInitialize()
+	{
+		if (__native_dllmain_reason == uint.MaxValue)
+		{
+			return true;
+		}
+		if (__native_vcclrit_reason != uint.MaxValue)
+		{
+			return true;
+		}
+		return __native_dllmain_reason != 1u && __native_dllmain_reason != 0u;
+	}
+
+	internal unsafe static int keepAliveCallback(void* cookie)
+	{
+		GC.KeepAlive(int.MaxValue);
+		return 0;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool isInitializationPending()
+	{
+		if (ov() && !ct || ow() && !cw && __native_startup_state == __enative_startup_state.__uninitialized)
+		{
+			return true;
+		}
+		return false;
+	}
+
+	internal static void resetInitialized()
+	{
+		initialized = 0;
+	}
+
+	internal static void resetUninitialized()
+	{
+		uninitialized = 0;
+	}
+
+	internal static void resetDefaultDomainFlag()
+	{
+		defaultDomainFlag = false;
+	}
+
+	internal static void resetVtablesState()
+	{
+		vtablesState = b.Progress.State.NotStarted;
+	}
+
+	internal static void resetPerProcessState()
+	{
+		perProcessState = b.Progress.State.NotStarted;
+	}
+
+	internal static void resetPerAppDomainState()
+	{
+		perAppDomainState = b.Progress.State.NotStarted;
+	}
+
+	internal static void resetNativeState()
+	{
+		nativeState = b.Progress.State.NotStarted;
+	}
+
+	internal unsafe static void initializeDefaultAppDomain(b.LanguageSupport* languageSupport)
+	{
+		setHandleTarget((c*)languageSupport, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		oy();
+	}
+
+	[DebuggerStepThrough]
+	internal unsafe static void registerUnloadHandler(b.LanguageSupport* languageSupport)
+	{
+		setHandleTarget((c*)languageSupport, "The C++ module failed to load during registration for the unload events.\n");
+		registerModuleUninitializer(new EventHandler(domainUnload));
+	}
+
+	internal static void runAppExitCallback()
+	{
+		_app_exit_callback();
+	}
+
+	internal unsafe static int processExit(void* cookie)
+	{
+		_exit_callback();
+		ct = false;
+		if (da)
+		{
+			_cexit();
+			__native_startup_state = __enative_startup_state.__uninitialized;
+			da = false;
+		}
+		cw = false;
+		return 0;
+	}
+
+	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+	[PrePrepareMethod]
+	internal static void domainUnload(object source, EventArgs arguments)
+	{
+		if (initialized != 0 && Interlocked.Exchange(ref uninitialized, 1) == 0)
+		{
+			bool flag = Interlocked.Decrement(ref cx) == 0;
+			_app_exit_callback();
+			if (flag)
+			{
+				pp();
+			}
+		}
+	}
+
+	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+	[DebuggerStepThrough]
+	internal unsafe static void cleanupAfterFailure(b.LanguageSupport* languageSupport, Exception innerException)
+	{
+		try
+		{
+			bool flag = Interlocked.Decrement(ref cx) == 0;
+			runAppExitCallback();
+			if (flag)
+			{
+				pp();
+			}
+		}
+		catch (Exception ex)
+		{
+			throwNestedModuleLoadException(innerException, ex);
+		}
+		catch
+		{
+			throwNestedModuleLoadException(innerException, null);
+		}
+	}
+
+	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+	[DebuggerStepThrough]
+	internal unsafe static void initialize(b.LanguageSupport* languageSupport)
+	{
+		bool flag = false;
+		RuntimeHelpers.PrepareConstrainedRegions();
+		try
+		{
+			setHandleTarget((c*)languageSupport, "The C++ module failed to load.\n");
+			RuntimeHelpers.PrepareConstrainedRegions();
+			try
+			{
+			}
+			finally
+			{
+				Interlocked.Increment(ref cx);
+				flag = true;
+			}
+			pm(languageSupport);
+		}
+		catch (Exception innerException)
+		{
+			if (flag)
+			{
+				cleanupAfterFailure(languageSupport, innerException);
+			}
+			throwModuleLoadException(getHandleTarget((c*)languageSupport), innerException);
+		}
+		catch
+		{
+			if (flag)
+			{
+				cleanupAfterFailure(languageSupport, null);
+			}
+			throwModuleLoadException(getHandleTarget((c*)languageSupport), null);
+		}
+	}
+
+	internal unsafe static b.LanguageSupport* createLanguageSupport(b.LanguageSupport* languageSupport)
+	{
+		allocateHandle((c*)languageSupport);
+		return languageSupport;
+	}
+
+	internal unsafe static void destroyLanguageSupport(b.LanguageSupport* languageSupport)
+	{
+		freeHandle((c*)languageSupport);
+	}
+
+	[DebuggerStepThrough]
+	internal unsafe static c* allocateHandle(c* handleSlot)
+	{
+		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
+		*(long*)handleSlot = (long)intPtr;
+		return handleSlot;
+	}
+
+	[DebuggerStepThrough]
+	internal unsafe static void freeHandle(c* handleSlot)
+	{
+		IntPtr intPtr = new IntPtr(*(long*)handleSlot);
+		GCHandle handle = (GCHandle)intPtr;
+		handle.Free();
+		*(long*)handleSlot = default(long);
+	}
+
+	[DebuggerStepThrough]
+	internal unsafe static c* setHandleTarget(c* handleSlot, string value)
+	{
+		IntPtr intPtr = new IntPtr(*(long*)handleSlot);
+		GCHandle handle = (GCHandle)intPtr;
+		handle.Target = value;
+		return handleSlot;
+	}
+
+	internal unsafe static string getHandleTarget(c* handleSlot)
+	{
+		IntPtr intPtr = new IntPtr(*(long*)handleSlot);
+		GCHandle handle = (GCHandle)intPtr;
+		return (string)handle.Target;
+	}
+
+	[DebuggerStepThrough]
+	internal unsafe static ValueType getLockObjectHandle()
+	{
+		if (lockHandle != null)
+		{
+			IntPtr intPtr = new IntPtr(lockHandle);
+			return (ValueType)GCHandle.FromIntPtr(intPtr);
+		}
+		return null;
+	}
+
+	[DebuggerStepThrough]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool isLockInitialized()
+	{
+		return qj() != null;
+	}
+
+	[DebuggerStepThrough]
+	internal unsafe static void addLockReference()
+	{
+		if (!isLockInitialized())
+		{
+			object o = new object();
+			lockHandle = null;
+			qi(o);
+			lockRefCount = 0;
+		}
+		lockRefCount = lockRefCount + 1;
+	}
+
+	[DebuggerStepThrough]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool initializeLockReference()
+	{
+		addLockReference();
+		return isLockInitialized();
+	}
+
+	[DebuggerStepThrough]
+	internal static void removeLockReference()
+	{
+		lockRefCount = lockRefCount + -1;
+		if (lockRefCount == 0)
+		{
+			qk();
+		}
+	}
+
+	[DebuggerStepThrough]
+	internal unsafe static int _initatexit_m()
+	{
+		bool b = true;
+		int result = 0;
+		if (initializeLockReference() == b)
+		{
+			IntPtr intPtr = Marshal.AllocHGlobal(256);
+			ei = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
+			ej = ei;
+			eh = 32uL;
+			result = 1;
+		}
+		return result;
+	}
+
+	[DebuggerStepThrough]
+	internal unsafe static int _initatexit_app_domain()
+	{
+		bool b = true;
+		if (initializeLockReference() == b)
+		{
+			IntPtr intPtr = Marshal.AllocHGlobal(256);
+			__onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
+			__onexitend_app_domain = __onexitbegin_app_domain;
+			__exit_list_size_app_domain = 32uL;
+		}
+		return 1;
+	}
+
+	[DebuggerStepThrough]
+	internal static ModuleHandle getThisModuleHandle()
+	{
+		return typeof(b.ThisModule).Module.ModuleHandle;
+	}
+
+	[DebuggerStepThrough]
+	internal unsafe static delegate*<void*> resolveMethodToken(delegate*<void*> methodToken)
+	{
+		ModuleHandle moduleHandle = getThisModuleHandle();
+		RuntimeMethodHandle methodHandle = moduleHandle.ResolveMethodHandle((int)(nint)methodToken);
+		IntPtr functionPointer = methodHandle.GetFunctionPointer();
+		return (delegate*<void*>)functionPointer.ToPointer();
+	}
+
+	internal unsafe static void delete(void* memory, void* place)
+	{
+	}
+
+	internal unsafe static void freeStorage(std.ba* storage)
+	{
+		delete((void*)*(long*)storage);
+	}
+
+	internal unsafe static void freeStorage(std.bb* storage)
+	{
+		delete((void*)*(long*)storage);
+	}
+
+	internal unsafe static void freeStorage(std.bd* storage)
+	{
+		delete((void*)*(long*)storage);
+	}
+
+	internal unsafe static void destroyBadAnyCast(boost.bad_any_cast* exception)
+	{
+		badCastDestruct((std.bad_cast*)exception);
+	}
+
+	internal unsafe static void constructWStringAt(std.bc* allocator, std.ax* target, std.ax* value)
+	{
+		std.ax* ptr = target;
+		void* ptr2 = (void*)ptr;
+		std.ax* ptr3 = ptr;
+		bool flag = false;
+		try
+		{
+			if (ptr == null)
+			{
+				flag = true;
+				return;
+			}
+			wstringConstruct(ptr, value);
+			flag = true;
+		}
+		finally
+		{
+			if (!flag)
+			{
+				delete((void*)ptr3, ptr2);
+			}
+		}
+	}
+
+	internal unsafe static void constructStringAt(std.be* allocator, std.j* target, std.j* value)
+	{
+		std.j* ptr = target;
+		void* ptr2 = (void*)ptr;
+		std.j* ptr3 = ptr;
+		bool flag = false;
+		try
+		{
+			if (ptr == null)
+			{
+				flag = true;
+				return;
+			}
+			stringConstruct(ptr, value);
+			flag = true;
+		}
+		finally
+		{
+			if (!flag)
+			{
+				delete((void*)ptr3, ptr2);
+			}
+		}
+	}
+
+	internal unsafe static void freeStorage(std.cb* storage)
+	{
+		delete((void*)*(long*)storage);
+	}
+
+	internal unsafe static void* CreateNetObjectW(std.ax* dllFileName, std.ax* className, std.ca* ctorParams, std.ax* exceptionText)
+	{
+		try
+		{
+			return ManagedProxy.create(dllFileName, className, ctorParams).nativePointer();
+		}
+		catch (Exception ex)
+		{
+			ManagedProxyBase.systemStringToTString(ex.ToString(), exceptionText);
+			return null;
+		}
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool ReleaseNetObjectW(void* pointerToManagedObject, std.ax* exceptionText)
+	{
+		try
+		{
+			new ManagedProxy(pointerToManagedObject).release();
+			return true;
+		}
+		catch (Exception ex)
+		{
+			ManagedProxyBase.systemStringToTString(ex.ToString(), exceptionText);
+			return false;
+		}
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool CallNetObjectW(void* pointerToManagedObject, std.ax* functionName, std.ca* inputParameters, boost.any* result, std.ax* exceptionText)
+	{
+		try
+		{
+			new ManagedProxy(pointerToManagedObject).call(functionName, inputParameters, result);
+			return true;
+		}
+		catch (Exception ex)
+		{
+			ManagedProxyBase.systemStringToTString(ex.ToString(), exceptionText);
+			return false;
+		}
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool GetNetObjectPropertyW(void* pointerToManagedObject, std.ax* propertyName, boost.any* result, std.ax* exceptionText)
+	{
+		try
+		{
+			new ManagedProxy(pointerToManagedObject).getProperty(propertyName, result);
+			return true;
+		}
+		catch (Exception ex)
+		{
+			ManagedProxyBase.systemStringToTString(ex.ToString(), exceptionText);
+			return false;
+		}
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool SetNetObjectPropertyW(void* pointerToManagedObject, std.ax* propertyName, boost.any* value, std.ax* exceptionText)
+	{
+		try
+		{
+			new ManagedProxy(pointerToManagedObject).setProperty(propertyName, value);
+			return true;
+		}
+		catch (Exception ex)
+		{
+			ManagedProxyBase.systemStringToTString(ex.ToString(), exceptionText);
+			return false;
+		}
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool CallNetClassW(std.ax* dllFileName, std.ax* className, std.ax* functionName, std.ca* inputParameters, boost.any* result, std.ax* exceptionText)
+	{
+		try
+		{
+			new ManagedStaticProxy(dllFileName, className).call(functionName, inputParameters, result);
+			return true;
+		}
+		catch (Exception ex)
+		{
+			ManagedProxyBase.systemStringToTString(ex.ToString(), exceptionText);
+			return false;
+		}
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool GetNetClassPropertyW(std.ax* dllFileName, std.ax* className, std.ax* propertyName, boost.any* result, std.ax* exceptionText)
+	{
+		try
+		{
+			new ManagedStaticProxy(dllFileName, className).getProperty(propertyName, result);
+			return true;
+		}
+		catch (Exception ex)
+		{
+			ManagedProxyBase.systemStringToTString(ex.ToString(), exceptionText);
+			return false;
+		}
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool SetNetClassPropertyW(std.ax* dllFileName, std.ax* className, std.ax* propertyName, boost.any* value, std.ax* exceptionText)
+	{
+		try
+		{
+			new ManagedStaticProxy(dllFileName, className).setProperty(propertyName, value);
+			return true;
+		}
+		catch (Exception ex)
+		{
+			ManagedProxyBase.systemStringToTString(ex.ToString(), exceptionText);
+			return false;
+		}
+	}
+}
