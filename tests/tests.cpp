@@ -170,6 +170,40 @@ namespace
 		CHECK(contains(exceptionText, u"NoSuchProperty"));
 		return ReleaseNetObjectW(object, exceptionText);
 	}
+
+	bool staticCall()
+	{
+		stdtstring exceptionText;
+		AnyType result;
+		AnyTypeArray inputParameters{ stdtstring(u"flowers") };
+		CHECK(CallNetClassW(dll, u"testManaged.TestClass5", u"AStaticFunction", inputParameters, result, exceptionText));
+		CHECK(is(result, stdtstring(u"She gave me flowers")));
+		return true;
+	}
+
+	bool staticProperty()
+	{
+		stdtstring exceptionText;
+		AnyType result;
+		CHECK(SetNetClassPropertyW(dll, u"testManaged.TestClass5", u"Test", stdtstring(u"static"), exceptionText));
+		CHECK(GetNetClassPropertyW(dll, u"testManaged.TestClass5", u"Test", result, exceptionText));
+		CHECK(is(result, stdtstring(u"static")));
+		return true;
+	}
+
+	bool staticFailures()
+	{
+		stdtstring exceptionText;
+		AnyType result;
+		AnyTypeArray none;
+		CHECK(!CallNetClassW(dll, u"testManaged.NoSuchClass", u"AStaticFunction", none, result, exceptionText));
+		CHECK(contains(exceptionText, u"TypeLoadException"));
+		CHECK(!CallNetClassW(dll, u"testManaged.TestClass5", u"NoSuchFunction", none, result, exceptionText));
+		CHECK(contains(exceptionText, u"MissingMethodException"));
+		CHECK(!GetNetClassPropertyW(dll, u"testManaged.TestClass5", u"NoSuchProperty", result, exceptionText));
+		CHECK(contains(exceptionText, u"NoSuchProperty"));
+		return true;
+	}
 }
 
 int main()
@@ -177,7 +211,8 @@ int main()
 	int passed = 0, failed = 0;
 	for (auto [name, test] : { std::pair{ "create and release", createAndRelease }, { "create failure", createFailure },
 		{ "create with arguments", createWithArguments }, { "values to .NET", valuesToNet }, { "values from .NET", valuesFromNet },
-		{ "properties", properties }, { "ref and out", refAndOut }, { "string arrays", stringArrays }, { "member failures", memberFailures } })
+		{ "properties", properties }, { "ref and out", refAndOut }, { "string arrays", stringArrays }, { "member failures", memberFailures },
+		{ "static call", staticCall }, { "static property", staticProperty }, { "static failures", staticFailures } })
 	{
 		bool ok = test();
 		std::cout << (ok ? "passed: " : "FAILED: ") << name << "\n";
