@@ -14,7 +14,7 @@ internal class ManagedProxy : ManagedProxyBase
 		type = target.GetType();
 	}
 
-	internal unsafe static ManagedProxy create(std.ax* dllFileName, std.ax* className, std.ca* ctorParams)
+	internal unsafe static ManagedProxy create(std.wstring* dllFileName, std.wstring* className, std.any_vector* ctorParams)
 	{
 		object created = Activator.CreateInstance(loadType(dllFileName, className), toObjects(ctorParams));
 		return new ManagedProxy((void*)GCHandle.ToIntPtr(GCHandle.Alloc(created)));

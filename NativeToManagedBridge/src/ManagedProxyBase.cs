@@ -22,7 +22,7 @@ internal abstract class ManagedProxyBase
 	// null for static members
 	protected object target;
 
-	internal unsafe void call(std.ax* functionName, std.ca* inputParameters, boost.any* result)
+	internal unsafe void call(std.wstring* functionName, std.any_vector* inputParameters, boost.any* result)
 	{
 		object[] parameters = toObjects(inputParameters);
 		object[] passed = (object[])parameters.Clone();
@@ -39,30 +39,30 @@ internal abstract class ManagedProxyBase
 		toAny(value, result);
 	}
 
-	internal unsafe void getProperty(std.ax* propertyName, boost.any* result)
+	internal unsafe void getProperty(std.wstring* propertyName, boost.any* result)
 	{
 		toAny(invoke(propertyName, BindingFlags.GetProperty, null), result);
 	}
 
-	internal unsafe void setProperty(std.ax* propertyName, boost.any* value)
+	internal unsafe void setProperty(std.wstring* propertyName, boost.any* value)
 	{
 		invoke(propertyName, BindingFlags.SetProperty, new object[] { toObject(value) });
 	}
 
-	internal unsafe static void systemStringToTString(string value, std.ax* target)
+	internal unsafe static void systemStringToTString(string value, std.wstring* target)
 	{
-		std.ax text;
+		std.wstring text;
 		constructTString(&text, value);
 		Module1.wstringAssign(target, &text);
 		Module1.wstringDestruct(&text);
 	}
 
-	protected unsafe static Type loadType(std.ax* dllFileName, std.ax* className)
+	protected unsafe static Type loadType(std.wstring* dllFileName, std.wstring* className)
 	{
 		return Assembly.LoadFrom(tStringToSystemString(dllFileName)).GetType(tStringToSystemString(className), true);
 	}
 
-	protected unsafe static object[] toObjects(std.ca* values)
+	protected unsafe static object[] toObjects(std.any_vector* values)
 	{
 		boost.any* first = *(boost.any**)values;
 		object[] objects = new object[((boost.any**)values)[1] - first];
@@ -73,18 +73,18 @@ internal abstract class ManagedProxyBase
 		return objects;
 	}
 
-	private unsafe object invoke(std.ax* name, BindingFlags access, object[] parameters)
+	private unsafe object invoke(std.wstring* name, BindingFlags access, object[] parameters)
 	{
 		BindingFlags binding = target == null ? BindingFlags.Static : BindingFlags.Instance;
 		return type.InvokeMember(tStringToSystemString(name), access | binding | BindingFlags.Public, null, target, parameters);
 	}
 
-	private unsafe static string tStringToSystemString(std.ax* value)
+	private unsafe static string tStringToSystemString(std.wstring* value)
 	{
 		return new string((char*)Module1.wstringData(value));
 	}
 
-	private unsafe static void constructTString(std.ax* target, string value)
+	private unsafe static void constructTString(std.wstring* target, string value)
 	{
 		fixed (char* chars = value)
 		{
@@ -114,24 +114,24 @@ internal abstract class ManagedProxyBase
 				int* tm = (int*)data;
 				return new DateTime(tm[5] + 1900, tm[4] + 1, tm[3], tm[2], tm[1], tm[0]);
 			case kind.character: return *(char*)data;
-			case kind.tstring: return tStringToSystemString((std.ax*)data);
-			case kind.@string: return new string(Module1.stringData((std.j*)data));
+			case kind.tstring: return tStringToSystemString((std.wstring*)data);
+			case kind.@string: return new string(Module1.stringData((std.@string*)data));
 			case kind.bytes:
 				byte* firstByte = *(byte**)data;
 				byte[] bytes = new byte[((byte**)data)[1] - firstByte];
 				Marshal.Copy((IntPtr)firstByte, bytes, 0, bytes.Length);
 				return bytes;
 			case kind.tstrings:
-				std.ax* firstTString = *(std.ax**)data;
-				string[] tstrings = new string[((std.ax**)data)[1] - firstTString];
+				std.wstring* firstTString = *(std.wstring**)data;
+				string[] tstrings = new string[((std.wstring**)data)[1] - firstTString];
 				for (int i = 0; i < tstrings.Length; i++)
 				{
 					tstrings[i] = tStringToSystemString(firstTString + i);
 				}
 				return tstrings;
 			case kind.strings:
-				std.j* firstString = *(std.j**)data;
-				string[] strings = new string[((std.j**)data)[1] - firstString];
+				std.@string* firstString = *(std.@string**)data;
+				string[] strings = new string[((std.@string**)data)[1] - firstString];
 				for (int i = 0; i < strings.Length; i++)
 				{
 					strings[i] = new string(Module1.stringData(firstString + i));
@@ -170,7 +170,7 @@ internal abstract class ManagedProxyBase
 				break;
 			case char v: anyPut(target, kind.character, &v); break;
 			case string v:
-				std.ax text;
+				std.wstring text;
 				constructTString(&text, v);
 				anyPut(target, kind.tstring, &text);
 				Module1.wstringDestruct(&text);
@@ -189,8 +189,8 @@ internal abstract class ManagedProxyBase
 			case string[] v:
 				// a std::vector<stdtstring> of strings made for anyPut to copy
 				std.ba tstrings;
-				std.ax** elements = (std.ax**)&tstrings;
-				elements[0] = (std.ax*)Marshal.AllocHGlobal(v.Length * sizeof(std.ax));
+				std.wstring** elements = (std.wstring**)&tstrings;
+				elements[0] = (std.wstring*)Marshal.AllocHGlobal(v.Length * sizeof(std.wstring));
 				elements[1] = elements[2] = elements[0] + v.Length;
 				for (int i = 0; i < v.Length; i++)
 				{

@@ -1,7 +1,7 @@
 // The static members of a class named by assembly file and class name.
 internal class ManagedStaticProxy : ManagedProxyBase
 {
-	internal unsafe ManagedStaticProxy(std.ax* dllFileName, std.ax* className)
+	internal unsafe ManagedStaticProxy(std.wstring* dllFileName, std.wstring* className)
 	{
 		type = loadType(dllFileName, className);
 	}

@@ -107,17 +107,17 @@ internal partial class Module1
 	[DllImport("NativeToManagedBridge", EntryPoint = "stringConstructCopy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern std.j* stringConstruct(std.j* p0, std.j* p1);
+	public unsafe static extern std.@string* stringConstruct(std.@string* p0, std.@string* p1);
 
 	[DllImport("NativeToManagedBridge", EntryPoint = "stringDestruct", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern void stringDestruct(std.j* p0);
+	public unsafe static extern void stringDestruct(std.@string* p0);
 
 	[DllImport("NativeToManagedBridge", EntryPoint = "stringData", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern sbyte* stringData(std.j* p0);
+	public unsafe static extern sbyte* stringData(std.@string* p0);
 
 	[DllImport("NativeToManagedBridge", EntryPoint = "new", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -167,37 +167,37 @@ internal partial class Module1
 	[DllImport("NativeToManagedBridge", EntryPoint = "stringConstruct", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern std.j* stringConstruct(std.j* p0, sbyte* p1);
+	public unsafe static extern std.@string* stringConstruct(std.@string* p0, sbyte* p1);
 
 	[DllImport("NativeToManagedBridge", EntryPoint = "wstringConstruct", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern std.ax* wstringConstruct(std.ax* p0, ushort* p1);
+	public unsafe static extern std.wstring* wstringConstruct(std.wstring* p0, ushort* p1);
 
 	[DllImport("NativeToManagedBridge", EntryPoint = "wstringDestruct", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern void wstringDestruct(std.ax* p0);
+	public unsafe static extern void wstringDestruct(std.wstring* p0);
 
 	[DllImport("NativeToManagedBridge", EntryPoint = "wstringAssign", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern std.ax* wstringAssign(std.ax* p0, std.ax* p1);
+	public unsafe static extern std.wstring* wstringAssign(std.wstring* p0, std.wstring* p1);
 
 	[DllImport("NativeToManagedBridge", EntryPoint = "wstringData", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern ushort* wstringData(std.ax* p0);
+	public unsafe static extern ushort* wstringData(std.wstring* p0);
 
 	[DllImport("NativeToManagedBridge", EntryPoint = "wstringConstructDefault", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern std.ax* wstringConstruct(std.ax* p0);
+	public unsafe static extern std.wstring* wstringConstruct(std.wstring* p0);
 
 	[DllImport("NativeToManagedBridge", EntryPoint = "wstringConstructCopy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public unsafe static extern std.ax* wstringConstruct(std.ax* p0, std.ax* p1);
+	public unsafe static extern std.wstring* wstringConstruct(std.wstring* p0, std.wstring* p1);
 
 	[DllImport("NativeToManagedBridge", EntryPoint = "_purecall", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -617,11 +617,11 @@ internal partial class Module1
 		badCastDestruct((std.bad_cast*)exception);
 	}
 
-	internal unsafe static void constructWStringAt(std.bc* allocator, std.ax* target, std.ax* value)
+	internal unsafe static void constructWStringAt(std.wstring_allocator* allocator, std.wstring* target, std.wstring* value)
 	{
-		std.ax* ptr = target;
+		std.wstring* ptr = target;
 		void* ptr2 = (void*)ptr;
-		std.ax* ptr3 = ptr;
+		std.wstring* ptr3 = ptr;
 		bool flag = false;
 		try
 		{
@@ -642,11 +642,11 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void constructStringAt(std.be* allocator, std.j* target, std.j* value)
+	internal unsafe static void constructStringAt(std.string_allocator* allocator, std.@string* target, std.@string* value)
 	{
-		std.j* ptr = target;
+		std.@string* ptr = target;
 		void* ptr2 = (void*)ptr;
-		std.j* ptr3 = ptr;
+		std.@string* ptr3 = ptr;
 		bool flag = false;
 		try
 		{
@@ -672,7 +672,7 @@ internal partial class Module1
 		delete((void*)*(long*)storage);
 	}
 
-	internal unsafe static void* CreateNetObjectW(std.ax* dllFileName, std.ax* className, std.ca* ctorParams, std.ax* exceptionText)
+	internal unsafe static void* CreateNetObjectW(std.wstring* dllFileName, std.wstring* className, std.any_vector* ctorParams, std.wstring* exceptionText)
 	{
 		try
 		{
@@ -686,7 +686,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ReleaseNetObjectW(void* pointerToManagedObject, std.ax* exceptionText)
+	internal unsafe static bool ReleaseNetObjectW(void* pointerToManagedObject, std.wstring* exceptionText)
 	{
 		try
 		{
@@ -701,7 +701,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool CallNetObjectW(void* pointerToManagedObject, std.ax* functionName, std.ca* inputParameters, boost.any* result, std.ax* exceptionText)
+	internal unsafe static bool CallNetObjectW(void* pointerToManagedObject, std.wstring* functionName, std.any_vector* inputParameters, boost.any* result, std.wstring* exceptionText)
 	{
 		try
 		{
@@ -716,7 +716,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool GetNetObjectPropertyW(void* pointerToManagedObject, std.ax* propertyName, boost.any* result, std.ax* exceptionText)
+	internal unsafe static bool GetNetObjectPropertyW(void* pointerToManagedObject, std.wstring* propertyName, boost.any* result, std.wstring* exceptionText)
 	{
 		try
 		{
@@ -731,7 +731,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool SetNetObjectPropertyW(void* pointerToManagedObject, std.ax* propertyName, boost.any* value, std.ax* exceptionText)
+	internal unsafe static bool SetNetObjectPropertyW(void* pointerToManagedObject, std.wstring* propertyName, boost.any* value, std.wstring* exceptionText)
 	{
 		try
 		{
@@ -746,7 +746,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool CallNetClassW(std.ax* dllFileName, std.ax* className, std.ax* functionName, std.ca* inputParameters, boost.any* result, std.ax* exceptionText)
+	internal unsafe static bool CallNetClassW(std.wstring* dllFileName, std.wstring* className, std.wstring* functionName, std.any_vector* inputParameters, boost.any* result, std.wstring* exceptionText)
 	{
 		try
 		{
@@ -761,7 +761,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool GetNetClassPropertyW(std.ax* dllFileName, std.ax* className, std.ax* propertyName, boost.any* result, std.ax* exceptionText)
+	internal unsafe static bool GetNetClassPropertyW(std.wstring* dllFileName, std.wstring* className, std.wstring* propertyName, boost.any* result, std.wstring* exceptionText)
 	{
 		try
 		{
@@ -776,7 +776,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool SetNetClassPropertyW(std.ax* dllFileName, std.ax* className, std.ax* propertyName, boost.any* value, std.ax* exceptionText)
+	internal unsafe static bool SetNetClassPropertyW(std.wstring* dllFileName, std.wstring* className, std.wstring* propertyName, boost.any* value, std.wstring* exceptionText)
 	{
 		try
 		{

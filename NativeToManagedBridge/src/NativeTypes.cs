@@ -4,17 +4,17 @@ using System.Runtime.InteropServices;
 // creates on its own stack, or steps over in an array, has its size on 64-bit libstdc++.
 namespace std
 {
-	// std::u16string (stdtstring)
+	// the wide string: std::u16string (stdtstring)
 	[StructLayout(LayoutKind.Sequential, Size = 32)]
-	internal struct ax { }
+	internal struct wstring { }
 
 	// std::string
 	[StructLayout(LayoutKind.Sequential, Size = 32)]
-	internal struct j { }
+	internal struct @string { }
 
 	// std::vector<boost::any> (AnyTypeArray): first, last, end of storage
 	[StructLayout(LayoutKind.Sequential, Size = 24)]
-	internal struct ca { }
+	internal struct any_vector { }
 
 	// the storage of std::vector<stdtstring>
 	[StructLayout(LayoutKind.Sequential, Size = 24)]
@@ -33,10 +33,10 @@ namespace std
 	internal struct cb { }
 
 	// std::allocator<stdtstring>
-	internal struct bc { }
+	internal struct wstring_allocator { }
 
 	// std::allocator<std::string>
-	internal struct be { }
+	internal struct string_allocator { }
 
 	internal struct exception { }
 
