@@ -14,7 +14,7 @@ namespace b
 }
 
 // the handle slot of a LanguageSupport
-internal struct c { }
+internal struct HandleSlot { }
 
 internal enum __enative_startup_state { __uninitialized, __initializing, __initialized }
 
@@ -27,18 +27,18 @@ internal partial class Module1
 	internal static bool cw;
 	internal static bool da;
 	internal static int cx;
-	internal unsafe static delegate*<void>* ei;
-	internal unsafe static delegate*<void>* ej;
-	internal static ulong eh;
+	internal unsafe static delegate*<void>* __onexitbegin_m;
+	internal unsafe static delegate*<void>* __onexitend_m;
+	internal static ulong __exit_list_size_m;
 
 	internal static bool ov() { return false; }
 	internal static bool ow() { return false; }
 	internal static void oy() { }
 	internal unsafe static void pm(b.LanguageSupport* languageSupport) { }
 	internal static void pp() { }
-	internal static void qi(object lockObject) { }
-	internal static object qj() { return null; }
-	internal static void qk() { }
+	internal static void setLockObject(object lockObject) { }
+	internal static object getLockObject() { return null; }
+	internal static void releaseLockObject() { }
 	internal static void _app_exit_callback() { }
 	internal static void _exit_callback() { }
 }

@@ -349,14 +349,14 @@ internal partial class Module1
 
 	internal unsafe static void initializeDefaultAppDomain(b.LanguageSupport* languageSupport)
 	{
-		setHandleTarget((c*)languageSupport, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		setHandleTarget((HandleSlot*)languageSupport, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		oy();
 	}
 
 	[DebuggerStepThrough]
 	internal unsafe static void registerUnloadHandler(b.LanguageSupport* languageSupport)
 	{
-		setHandleTarget((c*)languageSupport, "The C++ module failed to load during registration for the unload events.\n");
+		setHandleTarget((HandleSlot*)languageSupport, "The C++ module failed to load during registration for the unload events.\n");
 		registerModuleUninitializer(new EventHandler(domainUnload));
 	}
 
@@ -425,7 +425,7 @@ internal partial class Module1
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
-			setHandleTarget((c*)languageSupport, "The C++ module failed to load.\n");
+			setHandleTarget((HandleSlot*)languageSupport, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
@@ -443,7 +443,7 @@ internal partial class Module1
 			{
 				cleanupAfterFailure(languageSupport, innerException);
 			}
-			throwModuleLoadException(getHandleTarget((c*)languageSupport), innerException);
+			throwModuleLoadException(getHandleTarget((HandleSlot*)languageSupport), innerException);
 		}
 		catch
 		{
@@ -451,23 +451,23 @@ internal partial class Module1
 			{
 				cleanupAfterFailure(languageSupport, null);
 			}
-			throwModuleLoadException(getHandleTarget((c*)languageSupport), null);
+			throwModuleLoadException(getHandleTarget((HandleSlot*)languageSupport), null);
 		}
 	}
 
 	internal unsafe static b.LanguageSupport* createLanguageSupport(b.LanguageSupport* languageSupport)
 	{
-		allocateHandle((c*)languageSupport);
+		allocateHandle((HandleSlot*)languageSupport);
 		return languageSupport;
 	}
 
 	internal unsafe static void destroyLanguageSupport(b.LanguageSupport* languageSupport)
 	{
-		freeHandle((c*)languageSupport);
+		freeHandle((HandleSlot*)languageSupport);
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static c* allocateHandle(c* handleSlot)
+	internal unsafe static HandleSlot* allocateHandle(HandleSlot* handleSlot)
 	{
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(long*)handleSlot = (long)intPtr;
@@ -475,7 +475,7 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void freeHandle(c* handleSlot)
+	internal unsafe static void freeHandle(HandleSlot* handleSlot)
 	{
 		IntPtr intPtr = new IntPtr(*(long*)handleSlot);
 		GCHandle handle = (GCHandle)intPtr;
@@ -484,7 +484,7 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static c* setHandleTarget(c* handleSlot, string value)
+	internal unsafe static HandleSlot* setHandleTarget(HandleSlot* handleSlot, string value)
 	{
 		IntPtr intPtr = new IntPtr(*(long*)handleSlot);
 		GCHandle handle = (GCHandle)intPtr;
@@ -492,7 +492,7 @@ internal partial class Module1
 		return handleSlot;
 	}
 
-	internal unsafe static string getHandleTarget(c* handleSlot)
+	internal unsafe static string getHandleTarget(HandleSlot* handleSlot)
 	{
 		IntPtr intPtr = new IntPtr(*(long*)handleSlot);
 		GCHandle handle = (GCHandle)intPtr;
@@ -514,7 +514,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool isLockInitialized()
 	{
-		return qj() != null;
+		return getLockObject() != null;
 	}
 
 	[DebuggerStepThrough]
@@ -524,7 +524,7 @@ internal partial class Module1
 		{
 			object o = new object();
 			lockHandle = null;
-			qi(o);
+			setLockObject(o);
 			lockRefCount = 0;
 		}
 		lockRefCount = lockRefCount + 1;
@@ -544,7 +544,7 @@ internal partial class Module1
 		lockRefCount = lockRefCount + -1;
 		if (lockRefCount == 0)
 		{
-			qk();
+			releaseLockObject();
 		}
 	}
 
@@ -556,9 +556,9 @@ internal partial class Module1
 		if (initializeLockReference() == b)
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(256);
-			ei = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
-			ej = ei;
-			eh = 32uL;
+			__onexitbegin_m = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size_m = 32uL;
 			result = 1;
 		}
 		return result;
