@@ -541,7 +541,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal static void removeLockReference()
 	{
-		lockRefCount = lockRefCount + -1;
+		lockRefCount = lockRefCount - 1;
 		if (lockRefCount == 0)
 		{
 			releaseLockObject();
@@ -551,9 +551,8 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_m()
 	{
-		bool b = true;
 		int result = 0;
-		if (initializeLockReference() == b)
+		if (initializeLockReference())
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(256);
 			__onexitbegin_m = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
@@ -567,8 +566,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_app_domain()
 	{
-		bool b = true;
-		if (initializeLockReference() == b)
+		if (initializeLockReference())
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(256);
 			__onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
